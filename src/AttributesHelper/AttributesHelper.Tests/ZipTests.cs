@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using Xunit;
+
+namespace psacontentfile.Tests
+{
+    public class ZipTests : TempFolder
+    {
+        private PSAUnZipper openArchive()
+        {
+            PSAUnZipper unzipper = new PSAUnZipper();
+            unzipper.open(Path.Combine(m_dir, "arc.zip"));
+            return unzipper;
+        }
+
+        private void zipStrings(params string[] namesAndTexts)
+        {
+            using (PSAZipper zipper = new PSAZipper(m_dir, "arc", ".zip", CompressionLevel.Normal, 0))
+                for (int i = 0; i < namesAndTexts.Length; i += 2)
+                    zipper.addStringToZip(namesAndTexts[i], namesAndTexts[i + 1]);
+        }
+
+        [Fact]
+        public void WritesEveryKindOfEntryAndReadsItBack()
+        {
+            string byPath = write("in/path.txt", "by path");
+            string byStream = write("in/stream.txt", "by stream");
+            write("docs/a.txt", "alpha");
+            write("docs/sub/b.txt", "beta");
+            string skipped = write("docs/skip.txt", "skipped");
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<root a=\"1\"/>");
+
+            using (PSAZipper zipper = new PSAZipper(m_dir, "arc", ".zip", CompressionLevel.High, 0))
+            {
+                zipper.addFileToZip("path.txt", byPath);
+                using (FileStream f = File.OpenRead(byStream))
+                    zipper.addFileToZip("stream.txt", f);
+                zipper.addStringToZip("text\\utf8.txt", "привет");
+                zipper.addXmlToZip("doc.xml", doc);
+                zipper.addDirContentToZip("docs", Path.Combine(m_dir, "docs"), new string[] { skipped });
+                Assert.Equal(new string[] { Path.Combine(m_dir, "arc.zip") }, zipper.Files);
+            }
+
+            Dictionary<string, string> read = new Dictionary<string, string>();
+            PSAUnZipper unzipper = openArchive();
+            for (bool more = unzipper.toFirstFile(); more; more = unzipper.toNextFile())
+            {
+                Assert.Equal(unzipper.currentFileName.EndsWith("/"), unzipper.currentFileIsDirectory);
+                read.Add(unzipper.currentFileName, Encoding.UTF8.GetString(readCurrent(unzipper)));
+            }
+            unzipper.close();
+            Assert.False(unzipper.opened);
+
+            Assert.Equal("by path", read["path.txt"]);
+            Assert.Equal("by stream", read["stream.txt"]);
+            Assert.Equal("привет", read["text/utf8.txt"]);
+            Assert.Contains("<root a=\"1\" />", read["doc.xml"]);
+            Assert.Equal("", read["docs/"]);
+            Assert.Equal("", read["docs/sub/"]);
+            Assert.Equal("alpha", read["docs/a.txt"]);
+            Assert.Equal("beta", read["docs/sub/b.txt"]);
+            Assert.Equal(8, read.Count);
+        }
+
+        [Fact]
+        public void LocatesAnEntryAndReadsIt()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<root><item>x</item></root>");
+            using (PSAZipper zipper = new PSAZipper(m_dir, "arc", ".zip", CompressionLevel.None, 0))
+            {
+                zipper.addStringToZip("first.txt", "first");
+                zipper.addXmlToZip("Dir/Doc.xml", doc);
+                zipper.addStringToZip("last.txt", "last");
+            }
+
+            PSAUnZipper unzipper = openArchive();
+            Assert.False(unzipper.locateFile("dir\\doc.xml", true));
+            Assert.True(unzipper.locateFile("dir\\doc.xml", false));
+            Assert.Equal("Dir/Doc.xml", unzipper.currentFileName);
+            Assert.Equal("x", unzipper.readXml().SelectSingleNode("/root/item").InnerText);
+
+            Assert.True(unzipper.toNextFile());
+            Assert.Equal("last.txt", unzipper.currentFileName);
+
+            using (StreamReader reader = new StreamReader(unzipper.GetFileStream("first.txt")))
+                Assert.Equal("first", reader.ReadToEnd());
+            Assert.Throws<PSAUnZipperException>(() => unzipper.GetFileStream("First.txt"));
+            unzipper.close();
+        }
+
+        [Fact]
+        public void ExtractsOneEntry()
+        {
+            zipStrings("a.txt", "alpha", "b.txt", "beta");
+            string dest = Path.Combine(m_dir, "b.out");
+
+            PSAUnZipper unzipper = openArchive();
+            unzipper.ExtractToFile("b.txt", dest);
+            Assert.Throws<PSAUnZipperException>(() => unzipper.ExtractToFile("c.txt", dest));
+            unzipper.close();
+
+            Assert.Equal("beta", File.ReadAllText(dest));
+        }
+
+        [Fact]
+        public void ReportsMissingFiles()
+        {
+            PSAZipperException exc;
+            using (PSAZipper zipper = new PSAZipper(m_dir, "arc", ".zip", CompressionLevel.Normal, 0))
+                exc = Assert.Throws<PSAZipperException>(() => zipper.addFileToZip("x", Path.Combine(m_dir, "missing")));
+            Assert.IsType<FileAccessException>(exc.InnerException);
+
+            Assert.Throws<PSAUnZipperException>(() => new PSAUnZipper().open(Path.Combine(m_dir, "missing.zip")));
+        }
+    }
+}
