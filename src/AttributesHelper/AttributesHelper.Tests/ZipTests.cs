@@ -66,6 +66,34 @@ namespace psacontentfile.Tests
         }
 
         [Fact]
+        public void SplitsIntoVolumesWhenAHeaderPatchCrossesAVolumeEnd()
+        {
+            PSAZipper zipper = new PSAZipper(m_dir, "arc", ".zip", CompressionLevel.None, 26);
+            foreach (string name in new string[] { "a.txt", "b.txt", "c.txt" })
+                zipper.addStringToZip(name, "hello world " + name);
+            zipper.close();
+
+            string[] files = zipper.Files;
+            string[] names = new string[files.Length];
+            for (int i = 0; i < files.Length; i++)
+            {
+                names[i] = "arc.zip" + (i > 0 ? i.ToString() : "");
+                Assert.Equal(Path.Combine(m_dir, names[i]), files[i]);
+                Assert.Equal(i < files.Length - 1, new FileInfo(files[i]).Length == 26);
+            }
+
+            PSAUnZipper unzipper = new PSAUnZipper();
+            unzipper.open(m_dir, names);
+            foreach (string name in new string[] { "a.txt", "b.txt", "c.txt" })
+            {
+                Assert.True(name == "a.txt" ? unzipper.toFirstFile() : unzipper.toNextFile());
+                Assert.Equal(name, unzipper.currentFileName);
+                Assert.Equal("hello world " + name, Encoding.UTF8.GetString(readCurrent(unzipper)));
+            }
+            unzipper.close();
+        }
+
+        [Fact]
         public void LocatesAnEntryAndReadsIt()
         {
             XmlDocument doc = new XmlDocument();

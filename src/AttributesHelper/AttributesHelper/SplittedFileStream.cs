@@ -330,6 +330,7 @@ namespace psacontentfile
             if (count == 0)
                 return;
 
+            setPosition(m_position);
             SplittedFileVolume volume = getCurrentVolume(true);
             int realCount = count;
             long volumePosition = volume.Position;
