@@ -496,6 +496,7 @@ namespace psacontentfile
                         newDirs.Add(destDir);
                     }
 
+                    if (fileInArc.EndsWith("/")) continue;
                     ExtractToFile(fileInArc, destFile);
 
                     extractedFiles.Add(destFile);
@@ -534,10 +535,10 @@ namespace psacontentfile
             for (int i = 0; i < m_entriesLocators.Count; i++)
             {
                 EntryLocator el = (EntryLocator)m_entriesLocators[i];
-                string fn = el.Name.Replace('/', '\\');
+                string fn = el.Name.Replace('/', Path.DirectorySeparatorChar);
 
                 if (fn.Length > arcName.Length + 1 && 
-                    String.Compare(fn.Substring(0, arcName.Length + 1), arcName + "\\", true) == 0)
+                    String.Compare(fn.Substring(0, arcName.Length + 1), arcName + Path.DirectorySeparatorChar, true) == 0)
                 {
                     string destFile = targetPath + fn.Substring(arcName.Length);
                     if (!isInsideDir(targetPath, destFile))
