@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -49,6 +50,7 @@ namespace psacontentfile.Tests
             for (bool more = unzipper.toFirstFile(); more; more = unzipper.toNextFile())
             {
                 Assert.Equal(unzipper.currentFileName.EndsWith("/"), unzipper.currentFileIsDirectory);
+                Assert.True(Math.Abs((DateTime.Now - unzipper.currentFileModificationTime).TotalMinutes) < 5);
                 read.Add(unzipper.currentFileName, Encoding.UTF8.GetString(readCurrent(unzipper)));
             }
             unzipper.close();
