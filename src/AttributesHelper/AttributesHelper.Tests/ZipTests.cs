@@ -16,13 +16,6 @@ namespace psacontentfile.Tests
             return unzipper;
         }
 
-        private void zipStrings(params string[] namesAndTexts)
-        {
-            using (PSAZipper zipper = new PSAZipper(m_dir, "arc", ".zip", CompressionLevel.Normal, 0))
-                for (int i = 0; i < namesAndTexts.Length; i += 2)
-                    zipper.addStringToZip(namesAndTexts[i], namesAndTexts[i + 1]);
-        }
-
         [Fact]
         public void WritesEveryKindOfEntryAndReadsItBack()
         {
@@ -125,7 +118,11 @@ namespace psacontentfile.Tests
         [Fact]
         public void ExtractsOneEntry()
         {
-            zipStrings("a.txt", "alpha", "b.txt", "beta");
+            using (PSAZipper zipper = new PSAZipper(m_dir, "arc", ".zip", CompressionLevel.Normal, 0))
+            {
+                zipper.addStringToZip("a.txt", "alpha");
+                zipper.addStringToZip("b.txt", "beta");
+            }
             string dest = Path.Combine(m_dir, "b.out");
 
             PSAUnZipper unzipper = openArchive();
