@@ -89,6 +89,24 @@ namespace psacontentfile.Tests
         }
 
         [Fact]
+        public void VolumesSeekFromTheEndAndAreReadAndWrittenAcrossTheFirstVolumeEnd()
+        {
+            SplittedFileStream stream = new SplittedFileStream(m_dir, "arc", ".zip", 4);
+            stream.Write(Encoding.ASCII.GetBytes("0123456789"), 0, 10);
+            Assert.Equal(7, stream.Seek(-3, SeekOrigin.End));
+            stream.Position = 2;
+            stream.Write(Encoding.ASCII.GetBytes("abcd"), 0, 4);
+            stream.Close();
+            Assert.Equal(3, stream.Files.Length);
+
+            byte[] buf = new byte[10];
+            stream = new SplittedFileStream(m_dir, new string[] { "arc.zip", "arc.zip1", "arc.zip2" });
+            Assert.Equal(10, stream.Read(buf, 0, 10));
+            stream.Close();
+            Assert.Equal("01abcd6789", Encoding.ASCII.GetString(buf));
+        }
+
+        [Fact]
         public void LocatesAnEntryAndReadsIt()
         {
             XmlDocument doc = new XmlDocument();

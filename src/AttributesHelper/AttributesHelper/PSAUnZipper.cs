@@ -207,6 +207,7 @@ namespace psacontentfile
             }
             catch (Exception exc)
             {
+                close();
                 if (exc is PSAUnZipperException)
                     throw;
                 else
@@ -510,6 +511,7 @@ namespace psacontentfile
 
                 extractedFiles.Clear();
 
+                newDirs.Reverse();
                 foreach (string d in newDirs)
                     try { Directory.Delete(d); }
                     catch { }

@@ -232,10 +232,16 @@ namespace psacontentfile
 			{
 				if(m_zipstream != null)
                 {
-                    m_zipstream.Finish();
-                    m_zipstream.Close();
-                    m_zipstream = null;
-					m_file.Close();
+                    try
+                    {
+                        m_zipstream.Finish();
+                        m_zipstream.Close();
+                    }
+                    finally
+                    {
+                        m_zipstream = null;
+                        m_file.Close();
+                    }
                 }
 			}
 			catch( Exception exc )

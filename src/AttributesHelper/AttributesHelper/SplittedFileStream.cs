@@ -29,7 +29,15 @@ namespace psacontentfile
         {
             m_readMode = true;
             m_path = normalizePath(path);
-            openRead(files);
+            try
+            {
+                openRead(files);
+            }
+            catch
+            {
+                doClose();
+                throw;
+            }
         }
 
 	    public string[] Files 
@@ -222,7 +230,7 @@ namespace psacontentfile
                 case SeekOrigin.Begin:
                     return setPosition(offset);
                 case SeekOrigin.End:
-                    return setPosition(Length - offset);
+                    return setPosition(Length + offset);
                 case SeekOrigin.Current:
                     return setPosition(m_position + offset);
                 default:
@@ -258,7 +266,7 @@ namespace psacontentfile
         private SplittedFileVolume getNextVolume(SplittedFileVolume fromVolume)
         {
             int index = m_volumes.IndexOf(fromVolume);
-            if (index > 0 && index < m_volumes.Count - 1)
+            if (index >= 0 && index < m_volumes.Count - 1)
             {
                 return m_volumes[index + 1];
             }

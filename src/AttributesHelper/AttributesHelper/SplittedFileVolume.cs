@@ -39,7 +39,7 @@ namespace psacontentfile
         public void OpenWrite()
         {
             m_stream = new FileStream(m_fileName, FileMode.Create, FileAccess.ReadWrite);
-
+            m_fileSize = m_stream.Length;
         }
 
         public void Write(byte[] buffer, int offset, int count)
