@@ -3,6 +3,7 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 
 namespace psacontentfile
 {
@@ -145,7 +146,7 @@ namespace psacontentfile
         /// </summary>
         static PSAZipper()
         {
-            ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 65001;
+            ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = (int)PSAUnZipper.CodePage.UTF8;
         }
 
         /// <summary>
@@ -182,10 +183,10 @@ namespace psacontentfile
                 switch (m_compressionLevel)
                 {
                     case CompressionLevel.None:
-                        return 0;
+                        return Deflater.NO_COMPRESSION;
 
                     case CompressionLevel.High:
-                        return 9;
+                        return Deflater.BEST_COMPRESSION;
 
                     case CompressionLevel.Normal:
                     default:
@@ -389,7 +390,7 @@ namespace psacontentfile
 
                 ZipEntry zipEntry = new ZipEntry(ZipEntry.CleanName(arcName)); 
 			    
-				zipEntry.ExternalFileAttributes |= 0x10;
+				zipEntry.ExternalFileAttributes |= (int)FileAttributes.Directory;
 
 			    m_zipstream.PutNextEntry( zipEntry );
 			}
