@@ -329,17 +329,17 @@ namespace psacontentfile
 			{
 				ZipEntry zipEntry = new ZipEntry(ZipEntry.CleanName(arcName));
 
-				byte[] x = new byte[32768];
+				byte[] buf = new byte[32768];
 
 				m_zipstream.PutNextEntry( zipEntry );
 
 				while (true)
 				{
-					int count = f.Read(x, 0, x.Length);
+					int count = f.Read(buf, 0, buf.Length);
 					if(count <= 0)
 						break;
 
-					m_zipstream.Write(x, 0, count);
+					m_zipstream.Write(buf, 0, count);
 				}
 			}
 			catch( Exception exc )
@@ -453,7 +453,7 @@ namespace psacontentfile
 				m_zipstream.PutNextEntry(zipEntry);
 				byte[] buf = System.Text.Encoding.UTF8.GetBytes(str);
     			if (buf.Length > 0)
-    				m_zipstream.Write(buf, 0, (int)buf.Length);
+    				m_zipstream.Write(buf, 0, buf.Length);
 			}
 			catch( Exception exc )
 			{

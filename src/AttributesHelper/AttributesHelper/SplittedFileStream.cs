@@ -406,8 +406,7 @@ namespace psacontentfile
 
 	    protected string nextFileName()
 	    {
-	        int count = m_volumes.Count;
-	        return generateFileName(count);
+	        return generateFileName(m_volumes.Count);
 	    }
     }
 }

@@ -34,12 +34,12 @@ namespace psacontentfile
         public uint Read(IntPtr buf, uint sz)
         {
             byte[] byteArray = new byte[sz];
-            int sz2 = m_zipStream.Read(byteArray, 0, (int)sz);
-            if (sz2 > 0)
+            int readCount = m_zipStream.Read(byteArray, 0, (int)sz);
+            if (readCount > 0)
             {
                 System.Runtime.InteropServices.Marshal.Copy(byteArray, 0, buf, (int)sz);
             }
-            return (uint)sz2;        
+            return (uint)readCount;        
         }
 
         #region Stream abstract methods implementation
@@ -64,18 +64,18 @@ namespace psacontentfile
         {
             int nRet = 0;
 
-            IntPtr pUnw = System.Runtime.InteropServices.Marshal.AllocHGlobal(count);
+            IntPtr nativeBuf = System.Runtime.InteropServices.Marshal.AllocHGlobal(count);
             try
             {
-                nRet = (int)m_readCallback(m_caller, pUnw, (uint)count);
+                nRet = (int)m_readCallback(m_caller, nativeBuf, (uint)count);
                 if (nRet > 0)
                 {
-                    System.Runtime.InteropServices.Marshal.Copy(pUnw, destination, index, nRet);
+                    System.Runtime.InteropServices.Marshal.Copy(nativeBuf, destination, index, nRet);
                 }
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(pUnw);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(nativeBuf);
             }
 
             return nRet;
