@@ -567,7 +567,7 @@ namespace psacontentfile
     public sealed class PSAUnTar : IPSAUnpacker
 	{
 		#region events and fields
-		private TarInputStream	m_zipstream = null;
+		private TarInputStream	m_tarstream = null;
         private SplittedFileStream  m_file = null;
         private readonly bool   m_isGzipped;
         private TarEntry        m_entry = null;
@@ -609,11 +609,11 @@ namespace psacontentfile
 				if( m_isGzipped )
 				{
 					GZipInputStream gzstream = new GZipInputStream(m_file);
-					m_zipstream = new TarInputStream(gzstream);
+					m_tarstream = new TarInputStream(gzstream);
 				}
 				else
 				{
-						m_zipstream = new TarInputStream(m_file);
+						m_tarstream = new TarInputStream(m_file);
 				}
 
             }
@@ -638,10 +638,10 @@ namespace psacontentfile
         {
 			try
 			{
-				if( m_zipstream != null )
+				if( m_tarstream != null )
 				{
-					m_zipstream.Close();
-					m_zipstream = null;
+					m_tarstream.Close();
+					m_tarstream = null;
 				}
 
                 if(m_file != null)
@@ -676,7 +676,7 @@ namespace psacontentfile
 			{
 				m_entry = null;
 
-				m_entry = m_zipstream.GetNextEntry();
+				m_entry = m_tarstream.GetNextEntry();
 
 				if( m_entry != null )
 					return true;
@@ -736,7 +736,7 @@ namespace psacontentfile
                 int totalBytesRead = 0;
                 while (buf.Length > totalBytesRead)
                 {
-                    int bytesRead = m_zipstream.Read(buf, totalBytesRead, buf.Length - totalBytesRead);
+                    int bytesRead = m_tarstream.Read(buf, totalBytesRead, buf.Length - totalBytesRead);
                     if (bytesRead <= 0)
                         break;
                     totalBytesRead += bytesRead;
